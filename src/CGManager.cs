@@ -230,7 +230,7 @@ namespace StardewCGEvents
         private static string[] frames;
         private static int timeBetweenFrames = 0;
         private static int loops = 0;
-        private static bool progressEventWhenAnimationDone = false;
+        internal static bool progressEventWhenAnimationDone = false;
         internal static void Animate(string[] frames, int timeBetweenFrames, bool transparent, float scale, int loops, bool wait)
         {
             CGManager.frames = frames;

@@ -1,25 +1,12 @@
+using StardewCGEvents.Patches;
 using StardewModdingAPI;
 using StardewValley;
 using StardewValley.Delegates;
 using HarmonyLib;
 using System;
-using Netcode;
-using StardewValley.GameData;
 using StardewValley.TokenizableStrings;
 using StardewValley.Menus;
 using StardewModdingAPI.Events;
-using StardewValley.Buildings;
-using StardewValley.Locations;
-using xTile.Tiles;
-using xTile.Dimensions;
-using StardewValley.TerrainFeatures;
-using Object = StardewValley.Object;
-using StardewValley.GameData.Characters;
-using StardewValley.GameData.Objects;
-using StardewValley.GameData.BigCraftables;
-using StardewValley.BellsAndWhistles;
-using xTile;
-using StardewValley.Pathfinding;
 using StardewValley.Triggers;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -27,7 +14,7 @@ using Microsoft.Xna.Framework.Input;
 
 namespace StardewCGEvents
 {
-    internal sealed class ModEntry : Mod
+    public sealed partial class ModEntry : Mod
     {
         internal static IModHelper helper;
         internal static IMonitor monitor;
@@ -40,6 +27,8 @@ namespace StardewCGEvents
             _instance = this;
             monitor = this.Monitor;
             ModEntry.helper = helper;
+            // PatchAll applies every Harmony patch class in this assembly.
+            new Harmony("modauthor.stardewcgevent").PatchAll();
 
             // Each manager is started before the commands are registered and the patches applied,
             // since both refer to the managers' static members.
@@ -65,6 +54,8 @@ namespace StardewCGEvents
             helper.ConsoleCommands.Add("dd", "", this.DD);
             helper.ConsoleCommands.Add("showWornItems", "", this.ShowWornItems);
             helper.ConsoleCommands.Add("testThoseDamnClothesCommands", "", this.testThoseDamnClothesCommands);
+
+            helper.Events.GameLoop.GameLaunched += new EventHandler<GameLaunchedEventArgs>(Game_Launched);
         }
 
         private void testThoseDamnClothesCommands(string arg1, string[] arg2)

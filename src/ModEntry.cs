@@ -3,14 +3,7 @@ using StardewCGEvents.Patches;
 using StardewModdingAPI;
 using StardewModdingAPI.Events;
 using StardewValley;
-using StardewValley.BellsAndWhistles;
-using StardewValley.Events;
-using StardewValley.Tools;
-using StardewValley.TerrainFeatures;
-using StardewValley.Objects;
-using StardewValley.Delegates;
 using System;
-using xTile.Dimensions;
 using static Microsoft.Xna.Framework.Graphics.SpriteBatch;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
@@ -19,19 +12,8 @@ using System.Xml.Schema;
 namespace StardewCGEvents
 {
     /// <summary>The mod entry point.</summary>
-    public class ModEntry : Mod
+    public partial class ModEntry : Mod
     {
-        public static IMonitor monitor;
-        public override void Entry(IModHelper helper)
-        {
-            monitor = Monitor;
-            // PatchAll applies every Harmony patch class in this assembly.
-            new Harmony("modauthor.stardewcgevent").PatchAll();
-            CGManager.Init(Helper);
-
-            helper.Events.GameLoop.GameLaunched += new EventHandler<GameLaunchedEventArgs>(Game_Launched);
-        }
-
         private void Game_Launched(object sender, GameLaunchedEventArgs e)
         {
             // Any warp clears the picture, so an image cannot outlive the location it was opened
@@ -50,7 +32,7 @@ namespace StardewCGEvents
         {
             // Only the first argument is used, always drawn opaque on black at scale 1 and
             // closable by any button; running the command with no argument throws.
-            CGManager.ShowCG(args[0], true, 1f, true);
+            CGManager.ShowCG(args[0], false, 1f, true);
         }
     }
 }
