@@ -35,9 +35,13 @@ public class Tests
         log.GetStringBuilder().Clear();
         foreach (var line in lines)
         {
-            int tick = Game1.ticks;
             Host.Lines.Enqueue(line);
-            Wait(() => Game1.ticks > tick + 1 && (Game1.CurrentEvent == null || Game1.activeClickableMenu != null));
+            // Twice, as an event that ends may start the next one in the same tick.
+            for (int i = 0; i < 2; i++)
+            {
+                int tick = Game1.ticks;
+                Wait(() => Game1.ticks > tick + 1 && (Game1.CurrentEvent == null || Game1.activeClickableMenu != null));
+            }
         }
         return log.ToString();
     }
@@ -74,7 +78,8 @@ public class Tests
         AfterEarlierEventsAreCleared();
         Run("tileaction cg pic true 2");
         Assert.Equal(2f, CGManager.cgScale);
-        Run("key Space", "action cg red");
+        Host.Lines.Enqueue("key Space");
+        Run("action cg red");
         Assert.False(CGManager.ShowingCg);
         Thread.Sleep(150);
         Run("action cg red");
