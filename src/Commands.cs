@@ -175,6 +175,7 @@ namespace StardewCGEvents
 
         // foreach <var> <array> <command...>
         public static EventCommandDelegate DoForeach = (e, args, c) => Loop(e, args[1], arrays[args[2]], Rest(args, 3));
+
         public static EventCommandDelegate DoAddAnswer = Step((e, args, c) => answers.Add((args[1], Rest(args, 2))));
 
         public static EventCommandDelegate DoDynamicQuestion = (e, args, c) =>
