@@ -134,9 +134,13 @@ public class LocalizedContentManager
 
     public bool DoesAssetExist<T>(string name) => File.Exists(PathOf<T>(name));
 
-    public T Load<T>(string name) => (T)(cache.TryGetValue(PathOf<T>(name), out var asset) ? asset : cache[PathOf<T>(name)] = typeof(T) == typeof(Texture2D)
-        ? Texture2D.FromFile(Game1.graphics.GraphicsDevice, PathOf<T>(name))
-        : JsonSerializer.Deserialize<T>(File.ReadAllText(PathOf<T>(name))));
+    public T Load<T>(string name)
+    {
+        string path = PathOf<T>(name);
+        if (!cache.TryGetValue(path, out var asset))
+            cache[path] = asset = typeof(T) == typeof(Texture2D) ? Texture2D.FromFile(Game1.graphics.GraphicsDevice, path) : JsonSerializer.Deserialize<T>(File.ReadAllText(path));
+        return (T)asset;
+    }
 }
 
 public class Event
