@@ -14,6 +14,8 @@ namespace StardewCGEvents
     {
         private static Texture2D cgTexture;
         private static Texture2D cgTexturePrev;
+        // Whether each texture was made here; a loaded one belongs to the content manager.
+        private static bool ownTexture, ownTexturePrev;
         private static Texture2D backTexture = new Texture2D(Game1.graphics.GraphicsDevice, 1, 1);
         public static Rectangle DestRect;
         private static string cg;
@@ -151,10 +153,13 @@ namespace StardewCGEvents
             // over the new one.
             cgPrev = cg;
             cg = cgName;
+            if (ownTexturePrev) cgTexturePrev.Dispose();
             cgTexturePrev = cgTexture;
+            ownTexturePrev = ownTexture;
             // A fresh 1x1 texture is made on every call; SetTextureFromColor fills it, while an
-            // asset load replaces it.
+            // asset load disposes and replaces it. It is disposed once no longer shown or fading.
             cgTexture = new Texture2D(Game1.graphics.GraphicsDevice, 1, 1);
+            ownTexture = true;
             backTexture.SetData(new[] { Color.Black });
             if (!SetCGTexture(cgName))
             {
@@ -184,7 +189,9 @@ namespace StardewCGEvents
         {
             if (Game1.temporaryContent.DoesAssetExist<Texture2D>("CG\\"+cgName))
             {
+                cgTexture.Dispose();
                 cgTexture = Game1.temporaryContent.Load<Texture2D>("CG\\"+cgName);
+                ownTexture = false;
                 imageWidth = cgTexture.Width;
                 imageHeight = cgTexture.Height;
                 canHideText = true;
@@ -266,9 +273,9 @@ namespace StardewCGEvents
             {
                 var f = frames[frameIndex];
                 ModEntry.monitor.Log(f, LogLevel.Trace);
-                // Frames ignore the caller's transparent and scale and always allow no closing by
-                // input; the fade length comes from fadeTimerStart.
-                ShowCG(f, false, 1f, false);
+                // Frames keep the transparent and scale given to Animate and always allow no closing
+                // by input; the fade length comes from fadeTimerStart.
+                ShowCG(f, transparent, cgScale, false);
             }
         }
         public static void Update(float delta_time)
