@@ -77,7 +77,7 @@ namespace StardewCGEvents
                 hideText = !hideText;
             }
         }
-        public static bool TileAction_CG(GameLocation arg1, string[] arg2, Farmer arg3, Point arg4)
+        public static bool TileAction_CG(GameLocation location, string[] args, Farmer player, Point tile)
         {
             ModEntry.monitor.Log(closedTime.ToString(), LogLevel.Trace);
             // Ignores requests within 100 ms of the last close, so the same click that closed a
@@ -88,13 +88,13 @@ namespace StardewCGEvents
             }
             // Index 0 is the action name and index 1 the picture name; with no name there is
             // nothing to show, but true is still returned.
-            if (arg2.Length <= 1)
+            if (args.Length <= 1)
             {
                 return true;
             }
-            bool transparent = ArgUtility.GetBool(arg2, 2, false);
-            float scale = ArgUtility.GetFloat(arg2, 3, 1f);
-            ShowCG(arg2[1], transparent, scale, true);
+            bool transparent = ArgUtility.GetBool(args, 2, false);
+            float scale = ArgUtility.GetFloat(args, 3, 1f);
+            ShowCG(args[1], transparent, scale, true);
             return true;
         }
         internal static bool Action_CG(string[] args, TriggerActionContext context, out string error)
@@ -364,11 +364,11 @@ namespace StardewCGEvents
         }
         public static Rectangle skipBounds()
         {
-            int num = 4;
-            int num2 = 22 * num;
+            int scale = 4;
+            int width = 22 * scale;
             // Game-menu style skip button: 22x15 source pixels drawn at 4x, placed 8 px from the
             // right edge and 64 px from the bottom, then pulled inside the safe area.
-            Rectangle r = new Rectangle(Game1.uiViewport.Width - num2 - 8, Game1.uiViewport.Height - 64, num2, 15 * num);
+            Rectangle r = new Rectangle(Game1.uiViewport.Width - width - 8, Game1.uiViewport.Height - 64, width, 15 * scale);
             Utility.makeSafe(ref r);
             return r;
         }

@@ -58,7 +58,7 @@ namespace StardewCGEvents
             helper.Events.GameLoop.GameLaunched += new EventHandler<GameLaunchedEventArgs>(Game_Launched);
         }
 
-        private void testThoseDamnClothesCommands(string arg1, string[] arg2)
+        private void testThoseDamnClothesCommands(string command, string[] args)
         {
             // Each line logs True or False for one clothing query against a fixed ID, so the
             // condition handlers can be checked from the console.
@@ -69,7 +69,7 @@ namespace StardewCGEvents
             monitor.Log(GameStateQuery.CheckConditions("PLAYER_WEARING_PANTS 1215").ToString());
         }
 
-        private void ShowWornItems(string arg1, string[] arg2)
+        private void ShowWornItems(string command, string[] args)
         {
             // The literal text "null" is logged for an empty slot, so an empty slot can be told
             // apart from an item whose ID is blank.
@@ -107,18 +107,18 @@ namespace StardewCGEvents
             Monitor.Log($"Left Ring: {itemIdLeftRing}");
             Monitor.Log($"Right Ring: {itemIdRightRing}");
         }
-        private void DD(string arg1, string[] arg2)
+        private void DD(string command, string[] args)
         {
 
-            Monitor.Log("Arg1:" + arg1);
-            for(int x = 0; x < arg2.Length; x++)
+            Monitor.Log("Arg1:" + command);
+            for(int x = 0; x < args.Length; x++)
             {
-                Monitor.Log("arg2:" + arg2[x]);
+                Monitor.Log("arg2:" + args[x]);
             }
-            // Only arg2[0] and arg2[1] are read here, so at least two arguments must be given or
+            // Only args[0] and args[1] are read here, so at least two arguments must be given or
             // indexing throws.
-            string output = $"[DynamicDialogueCode " + arg2[0] + " "
-                + arg2[1] + "]";
+            string output = $"[DynamicDialogueCode " + args[0] + " "
+                + args[1] + "]";
 
             // The same token is parsed 1000 times so that any random choice inside it shows its
             // spread in the log.
@@ -126,7 +126,7 @@ namespace StardewCGEvents
                 monitor.Log(TokenParser.ParseText(output));
             }
         }
-        private void DDD(string arg1, string[] arg2)
+        private void DDD(string command, string[] args)
         {
             // Returns when the NPC is not loaded, so the token is never parsed for a character
             // that is absent.
