@@ -51,7 +51,7 @@ namespace StardewCGEvents
             helper.Events.Input.ButtonPressed += Input_ButtonPressed;
             helper.Events.GameLoop.UpdateTicked += Game_Updated;
         }
-        private static void Game_Updated(object sender, StardewModdingAPI.Events.UpdateTickedEventArgs e)
+        private static void Game_Updated(object sender, UpdateTickedEventArgs e)
         {
             Update((float)Game1.currentGameTime.ElapsedGameTime.TotalSeconds);
         }

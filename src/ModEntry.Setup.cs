@@ -55,7 +55,7 @@ namespace StardewCGEvents
             helper.ConsoleCommands.Add("showWornItems", "", this.ShowWornItems);
             helper.ConsoleCommands.Add("testThoseDamnClothesCommands", "", this.testThoseDamnClothesCommands);
 
-            helper.Events.GameLoop.GameLaunched += new EventHandler<GameLaunchedEventArgs>(Game_Launched);
+            helper.Events.GameLoop.GameLaunched += this.Game_Launched;
         }
 
         private void testThoseDamnClothesCommands(string command, string[] args)
@@ -74,7 +74,7 @@ namespace StardewCGEvents
             // The literal text "null" is logged for an empty slot, so an empty slot can be told
             // apart from an item whose ID is blank.
             string itemIdShirt = "null";
-            string itemIDPants = "null";
+            string itemIdPants = "null";
             string itemIdBoots = "null";
             string itemIdHat = "null";
             string itemIdLeftRing = "null";
@@ -86,7 +86,7 @@ namespace StardewCGEvents
                 itemIdShirt = Game1.player.shirtItem.Value.ItemId;
 
             if (Game1.player.pantsItem?.Value != null)
-                itemIDPants = Game1.player.pantsItem.Value.ItemId;
+                itemIdPants = Game1.player.pantsItem.Value.ItemId;
 
             if (Game1.player.boots?.Value != null)
                 itemIdBoots = Game1.player.boots.Value.ItemId;
@@ -101,7 +101,7 @@ namespace StardewCGEvents
                 itemIdRightRing = Game1.player.rightRing.Value.ItemId;
 
             Monitor.Log($"Shirt: {itemIdShirt}");
-            Monitor.Log($@"Pants: {itemIDPants}");
+            Monitor.Log($"Pants: {itemIdPants}");
             Monitor.Log($"Boots: {itemIdBoots}");
             Monitor.Log($"Hat: {itemIdHat}");
             Monitor.Log($"Left Ring: {itemIdLeftRing}");
@@ -117,7 +117,7 @@ namespace StardewCGEvents
             }
             // Only args[0] and args[1] are read here, so at least two arguments must be given or
             // indexing throws.
-            string output = $"[DynamicDialogueCode " + args[0] + " "
+            string output = "[DynamicDialogueCode " + args[0] + " "
                 + args[1] + "]";
 
             // The same token is parsed 1000 times so that any random choice inside it shows its
@@ -132,7 +132,7 @@ namespace StardewCGEvents
             // that is absent.
             if (Game1.getCharacterFromName("Anubia") == null) return;
             // The slash-separated list is passed unchanged as the second token argument.
-            string output = $"[DynamicDialogueCode Anubia prose/fanclub/events/friendship/weather/friends]";
+            string output = "[DynamicDialogueCode Anubia prose/fanclub/events/friendship/weather/friends]";
 
             // Parsing 100 times shows the range of results the token can give for this NPC.
             for (int x = 0; x < 100; x++)
@@ -226,9 +226,7 @@ namespace StardewCGEvents
             Event.RegisterCommand("foreach", Commands.DoForeach);
             Event.RegisterCommand("if", Commands.DoIf);
             Event.RegisterCommand("ifClass", Commands.DoIfClass);
-            // Command lookup is assumed case-insensitive, so the differently cased target still
-            // resolves to ifClass.
-            Event.RegisterCommandAlias("ifClassNull", "ifCLass");
+            Event.RegisterCommandAlias("ifClassNull", "ifClass");
             Event.RegisterCommand("ifChar", Commands.DoIfChar);
             Event.RegisterCommand("ifFlag", Commands.DoIfFlag);
             Event.RegisterCommand("ifMod", Commands.DoIfMod);
